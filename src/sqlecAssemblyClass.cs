@@ -1,0 +1,273 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+
+using System.Data.Common;
+using IBM.Data.DB2;
+
+namespace IBM.Data.DB2.Routine
+{
+  /// <summary>
+  /// Wraps one loaded class and caches its static methods by the hash name. Each routine is
+  /// resolved at most once per hash name.
+  /// </summary>
+  internal class sqlecTypeClass
+  {
+    private Hashtable  _loadedMethods;
+    private Type       _thisType;
+
+    internal sqlecTypeClass(Assembly sourceAssembly, String className)
+    {
+      sqlecTrace.FncEntry(3);
+      // Passing true makes GetType throw when the class is missing, so _thisType is never null
+      // after construction.
+      _thisType = sourceAssembly.GetType(className, true);
+      _loadedMethods = new Hashtable();
+      sqlecTrace.LogErrStr(3, 10, _thisType.FullName, 0, 4);
+      sqlecTrace.FncRetCode(3, 0);
+    }
+
+    ~sqlecTypeClass()
+    {
+      sqlecTrace.FncEntry(4);
+      sqlecTrace.LogErrStr(4, 10, _thisType.FullName, 0, 4);
+      _loadedMethods = null;
+      _thisType = null;
+      sqlecTrace.FncRetCode(4, 0);
+    }
+
+    internal MethodInfo GetMethod(sqlecMethodManager methodManager)
+    {
+      sqlecTrace.FncEntry(5);
+      MethodInfo thisMethod;
+
+      // An empty hash name has no cache key, so the method is looked up again on every call.
+      if (methodManager._hashName.Length > 0)
+      {
+        thisMethod = (MethodInfo)_loadedMethods[methodManager._hashName];
+        if (null == thisMethod)
+        {
+          // This is double-checked locking: the unlocked read keeps hits cheap, and the second
+          // read stops two threads from both loading and storing.
+          lock (_loadedMethods.SyncRoot)
+          {
+            thisMethod = (MethodInfo)_loadedMethods[methodManager._hashName];
+            if (null == thisMethod)
+            {
+              thisMethod = LoadMethod(methodManager);
+              _loadedMethods[methodManager._hashName] = thisMethod;
+            }
+          }
+        }
+      }
+      else
+      {
+        thisMethod = LoadMethod(methodManager);
+      }
+      
+      sqlecTrace.FncRetCode(5, 0);
+      return thisMethod;
+    }
+
+    unsafe private MethodInfo LoadMethod(sqlecMethodManager methodManager)
+    {
+      sqlecTrace.FncEntry(6);
+      Type[]      typeSpec     = methodManager.GetTypeArray();
+      MethodInfo  thisMethod   = null;
+
+      // A null type array skips the lookup and falls through to the not-found error.
+      if (null != typeSpec)
+      {
+        // ExactBinding with the signature from the method manager means only a public static
+        // method whose parameter types match exactly is accepted. No widening conversions are
+        // allowed.
+        thisMethod = _thisType.GetMethod(methodManager._functionName, 
+                                         BindingFlags.Static | 
+                                         BindingFlags.Public | 
+                                         BindingFlags.ExactBinding, 
+                                         null, 
+                                         typeSpec, 
+                                         null);
+      }
+      
+
+      if (null == thisMethod)
+      {
+        sqlecTrace.TraceError(6, 10, methodManager._sqlca->sqlcode);
+        throw new Exception("Matching method " + methodManager._functionName + " not found in assembly " + methodManager._modPath + ", class " + methodManager._typeName);
+      }
+      sqlecTrace.FncRetCode(6, 0);
+      return thisMethod;
+    }
+  }
+
+  internal class sqlecAssemblyClass
+  {
+    private Hashtable _loadedTypes;
+    private Assembly  _thisAssembly;
+    
+    /// <summary>
+    /// Reads the file into memory and loads it from bytes. Assembly.LoadFrom is used only when the
+    /// read or load throws.
+    /// </summary>
+    internal sqlecAssemblyClass(String modPath)
+    {
+      sqlecTrace.FncEntry(7);
+      bool useLoadFrom = true;
+      int i = -1;
+      
+      FileStream assemblyRead = null;
+      FileStream assemblyData = File.OpenRead(modPath);
+      try
+      {
+        // Files over 2 GB are not loaded here. useLoadFrom is still cleared, so _thisAssembly
+        // stays null.
+        if (assemblyData.Length <= Int32.MaxValue)
+        {
+          byte[] rawData = new byte[(int)assemblyData.Length];
+          assemblyData.Read(rawData, 0, (int)assemblyData.Length);
+          assemblyData.Close();
+
+          byte[]  rawSymbolData = null;
+          
+          // load assembly, with PDB if available, so stack trace has source line numbers
+          try
+          {
+            // assuming assembly's PDB name is the same as assembly file name with extension replaced by 'pdb'
+            String  symbolPath = modPath.Substring(0, modPath.Length - 4) + ".pdb";
+            assemblyRead = File.OpenRead(symbolPath);
+          }
+          catch // ignore any errors, because failing to open the PDB does not require us to abort
+          {
+          }
+          if (null != assemblyRead)
+          {
+            if (assemblyRead.Length <= Int32.MaxValue)
+            {
+              rawSymbolData = new byte[(int)assemblyRead.Length];
+              assemblyRead.Read(rawSymbolData, 0, (int)assemblyRead.Length);
+            }
+            assemblyRead.Close();
+            assemblyRead = null;
+          }
+          if (null == rawSymbolData)
+          {
+            // i records the load path for the trace: 0 for bytes only, 1 for bytes with symbols, 2
+            // for LoadFrom.
+            _thisAssembly = AppDomain.CurrentDomain.Load(rawData);
+            i = 0;
+          }
+          else
+          {
+            _thisAssembly = AppDomain.CurrentDomain.Load(rawData, rawSymbolData);
+            rawSymbolData = null;
+            i = 1;
+          }
+          rawData = null;
+        }
+        // This is reached only when no exception was thrown, so any failure above leaves
+        // useLoadFrom true.
+        useLoadFrom = false;
+        assemblyData.Close();
+        assemblyData = null;
+        
+      }
+      catch
+      {
+        if (null != assemblyRead)
+        {
+          assemblyRead.Close();
+        }
+        if (null != assemblyData)
+        {
+          assemblyData.Close();
+        }
+      }
+
+      if (useLoadFrom)
+      {
+        _thisAssembly = Assembly.LoadFrom(modPath);
+        i = 2;
+      }
+
+      _loadedTypes = new Hashtable();
+      sqlecTrace.LogErrStr(7, 10, _thisAssembly.FullName, 0, 4);
+      sqlecTrace.FncRetCode(7, i);
+    }
+
+    ~sqlecAssemblyClass()
+    {
+      sqlecTrace.FncEntry(8);
+      sqlecTrace.LogErrStr(8, 10, _thisAssembly.FullName, 0, 4);
+      _loadedTypes = null;
+      _thisAssembly = null;
+      sqlecTrace.FncRetCode(8, 0);
+    }
+
+    /// <summary>
+    /// Class names are cached per assembly with the same double-checked locking as methods.
+    /// </summary>
+    internal sqlecTypeClass GetType(String className)
+    {
+      sqlecTrace.FncEntry(9);
+      sqlecTypeClass thisType = (sqlecTypeClass)_loadedTypes[className];
+
+      if (null == thisType)
+      {
+        lock (_loadedTypes.SyncRoot)
+        {
+          thisType = (sqlecTypeClass)_loadedTypes[className];
+          if (null == thisType)
+          {
+            thisType = new sqlecTypeClass(_thisAssembly,className);
+            _loadedTypes[className] = thisType;
+          }
+        }
+      }
+      sqlecTrace.FncRetCode(9, 0);
+      return thisType;
+    }
+  }
+
+  /// <summary>
+  /// Process-wide cache of loaded assemblies keyed by the exact modPath string. Different spellings
+  /// of one file load it twice.
+  /// </summary>
+  internal class sqlecAssemblyLoaderClass
+  {
+    static private Hashtable __loadedAssemblies;
+
+    static sqlecAssemblyLoaderClass()
+    {
+      sqlecTrace.FncEntry(10);
+      // This runs once, before the first assembly lookup, and moves the process working directory
+      // to the sibling "function" folder. Relative module paths resolve against that folder.
+      Directory.SetCurrentDirectory("..");
+      Directory.SetCurrentDirectory("function");
+      __loadedAssemblies = new Hashtable();
+      sqlecTrace.FncRetCode(10, 0);
+    }
+    
+    internal static sqlecAssemblyClass GetAssembly(String modPath)
+    {  
+      sqlecTrace.FncEntry(11);
+      sqlecAssemblyClass thisAssembly = (sqlecAssemblyClass)__loadedAssemblies[modPath];
+      
+      if (null == thisAssembly)
+      {
+        lock (__loadedAssemblies.SyncRoot)
+        {
+          thisAssembly = (sqlecAssemblyClass)__loadedAssemblies[modPath];
+          if (null == thisAssembly)
+          {
+            thisAssembly = new sqlecAssemblyClass(modPath);
+            __loadedAssemblies[modPath] = thisAssembly;
+          }
+        }
+      }
+      sqlecTrace.FncRetCode(11, 0);
+      return thisAssembly;
+    }
+  }
+}
