@@ -1,6 +1,7 @@
 namespace IBM.Data.DB2.Routine
 {
    using System;
+   using System.Runtime.InteropServices;
 
    /* --------------- Begin 2-7-1 General ------------------- */
 
@@ -23,13 +24,17 @@ namespace IBM.Data.DB2.Routine
    }
    /* decimal indicator variable < ---- > */
 
-   unsafe internal struct sqlecVarLen {
+   unsafe internal partial struct sqlecVarLen {
+      [FieldOffset(0)]
       public ushort lenContent;
+      [FieldOffset(2)]
       public ushort lenTotal;
    }	/* standard variable length */
 
-   unsafe internal struct sqlecVarLen4 {
+   unsafe internal partial struct sqlecVarLen4 {
+      [FieldOffset(0)]
       public uint lenContent; /**< length of contents in appl buffer.	*/
+      [FieldOffset(4)]
       public uint lenTotal;	/**< total length as passed to db2.		*/
    } /* supports lobs */
 
@@ -57,54 +62,6 @@ namespace IBM.Data.DB2.Routine
       public sbyte* pSqmRtnMetricsNode;
       public sbyte* expansion ;
    } /* UFOB definition   */
-
-   unsafe internal struct sqlecUfobNotFlowed {
-      public sqlecParsedModNames fmodPathLibSpfc;  /* parsed full module path */
-      public fixed sbyte wlmEnv[8];               /* evb token */
-      public fixed sbyte returnValue[128];        /* program return value, ole dispatch results */
-      public fixed sbyte moduleResultSetLocs[128];/* output for A_ANY,TRANSIENT */
-      public int* result_string_length;  /* the length of result string */
-      public sbyte* result_string;   /* sqlfUp'd methodTextBuff[0] */
-      public int cancelFlags;      /* from sqludf.h */
-      public int reentStrucSz;     /* reen structure siz */
-      public int tokenAddress;     /* Z address, routine.token[MAX_TOKENS]=0*/
-      public int reentAddr;        /* Z address of reentrant structure */
-      /* returned to caller in finv */
-      public int reentPgmAddr;     /* Z address of subroutine */
-      public int reentModuleHandle;/* jvm module handle for system store */
-      public int invokerOSThreadId;  /* id of invoker thread, for debugging */
-      /// <summary>
-      /// Padding that keeps the following pointer fields at their native offsets.
-      /// </summary>
-      public fixed sbyte reserved[10];//reserved for future use. should not be referenced
-
-      public sqlecPsr* parms;       /* (char **) */
-      public sqlecPsr* results;     /* (char **) */
-      public int* nulls;
-      public sqlecPsrColNames* psr_colnames_vals;
-      public sqlecSqlca* sqlca;       /* = (struct sqlca *)scratchpad; */
-      public int** psr_lengths;          /* parameterLengths passed in btwn db2->server */
-      public sbyte** scratchpad;
-      public sbyte* dbinfo;
-      public int* processReturn;
-      public int* sqlo_blob_pointer_tab;
-      public sbyte* sqld;
-      public sbyte* xqc;
-      public sbyte* NCM;
-      public sbyte* Lod_state;
-      public sbyte** p_sqlr_helper;
-      public int storage_area;
-      public int DB_handle;
-      public int sysmem_base;
-      public int compile_type;
-      public UIntPtr iUserHandle ;
-      public fixed sbyte reserved3[12];
-      public sqlecVarLen4* result_strlen;
-      public int eduId ;
-      public sbyte* reserved4 ;
-      public fixed sbyte expansion[10] ;
-   } /* not flowed portion of ufob */
-
 
    unsafe internal struct sqlecSqlzValue {
       public short type;    /* SQLZ_SQLTYPE                                 */

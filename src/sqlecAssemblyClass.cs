@@ -31,7 +31,7 @@ namespace IBM.Data.DB2.Routine
     ~sqlecTypeClass()
     {
       sqlecTrace.FncEntry(4);
-      sqlecTrace.LogErrStr(4, 10, _thisType.FullName, 0, 4);
+      sqlecTrace.LogErrStr(4, 10, _thisType?.FullName, 0, 4);
       _loadedMethods = null;
       _thisType = null;
       sqlecTrace.FncRetCode(4, 0);
@@ -199,7 +199,7 @@ namespace IBM.Data.DB2.Routine
     ~sqlecAssemblyClass()
     {
       sqlecTrace.FncEntry(8);
-      sqlecTrace.LogErrStr(8, 10, _thisAssembly.FullName, 0, 4);
+      sqlecTrace.LogErrStr(8, 10, _thisAssembly?.FullName, 0, 4);
       _loadedTypes = null;
       _thisAssembly = null;
       sqlecTrace.FncRetCode(8, 0);

@@ -89,7 +89,7 @@ namespace IBM.Data.DB2.Routine
     /// form, never both; writing one overwrites the other.
     /// </summary>
     [StructLayout(LayoutKind.Explicit)]
-    unsafe internal struct sqlecVarLen
+    unsafe internal partial struct sqlecVarLen
     {
         [FieldOffset(0)]
         public Int16 clen;
@@ -100,7 +100,7 @@ namespace IBM.Data.DB2.Routine
     /// Four-byte counterpart of sqlecVarLen; the two views again share offset 0.
     /// </summary>
     [StructLayout(LayoutKind.Explicit)]
-    unsafe internal struct sqlecVarLen4
+    unsafe internal partial struct sqlecVarLen4
     {
         [FieldOffset(0)]
         public Int32 clen;

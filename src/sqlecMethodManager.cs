@@ -114,6 +114,165 @@ namespace IBM.Data.DB2.Routine
     object[] _methodParameterArray;  // Array of parameter to pass to the routine
     short[] _nullIndicatorArray;
 
+    ///<summary>Internal constructor.</summary>
+    internal unsafe sqlecMethodManager(IntPtr ufob, IntPtr invokerSQLSTATE, IntPtr invokerMessage, IntPtr scratchpad, IntPtr dbinfo)
+    {
+      sqlecTrace.FncEntry((int)TracePoints.IDB2Invoker_sqlecMethodManager);
+      _ufob = (sqlecUfob *)ufob.ToPointer();
+      _sqlca = _ufob->noflow.CA;
+
+      // EXTERNAL NAME 'assembly:class!method'; the assembly path may hold a ':' of its own
+      String externalName = new String((sbyte *)_ufob->noflow.fmodname->str, 0, _ufob->noflow.fmodname->str_len);
+      int methodStart = externalName.LastIndexOf('!');
+      int classStart = externalName.LastIndexOf(':', methodStart);
+      _modPath = externalName.Substring(0, classStart);
+      _typeName = externalName.Substring(classStart + 1, methodStart - classStart - 1);
+      _functionName = externalName.Substring(methodStart + 1);
+
+      _sqlfuncname = new String(_ufob->flow.fqfname, 0, _ufob->flow.fqfnamelen);
+      _sqlspecname = new String(_ufob->flow.finstname, 0, _ufob->flow.finstnamelen);
+      // An empty specific name leaves the method uncached in sqlecTypeClass
+      _hashName = _sqlspecname;
+
+      _numUserParameters = _ufob->flow.nbrparms;
+      if (_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_SQL)
+      {
+        _numNullParams = _numUserParameters;
+      }
+      else if ((_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_GENNULLS) ||
+               (_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_DB2SQL_PROC))
+      {
+        _numNullParams = 1;
+        _nullIndicatorArray = new short[_numUserParameters];
+      }
+
+      if (PassesSqlArguments)
+        _numOtherParams += 4;
+      if ((_ufob->flow.routineAttributes & SQLRI_UDF_SCRATCHP) != 0)
+      {
+        // The scratchpad lives in this manager, so it carries over between calls while cached
+        sqludf_scratchpad* nativeScratchpad = (sqludf_scratchpad *)scratchpad.ToPointer();
+        _scratchpad = new Byte[nativeScratchpad->length];
+        Marshal.Copy((IntPtr)(&nativeScratchpad->data), _scratchpad, 0, _scratchpad.Length);
+        _numOtherParams++;
+      }
+      if (PassesCallType)
+        _numOtherParams++;
+      if ((_ufob->flow.routineAttributes & SQLRI_UDF_DBINFO) != 0)
+      {
+        _dbInfo = new sqlecDbinfo((sqlec_udf_dbinfo *)dbinfo.ToPointer());
+        _numOtherParams++;
+      }
+
+      _invokerSQLSTATE = (sbyte *)invokerSQLSTATE.ToPointer();
+      _invokerMessage = (sbyte *)invokerMessage.ToPointer();
+
+      _methodParameterArray = new object[_numUserParameters + _numNullParams + _numOtherParams];
+      if (null != _nullIndicatorArray)
+      {
+        _methodParameterArray[_numUserParameters] = _nullIndicatorArray;
+      }
+      sqlecTrace.FncRetCode((int)TracePoints.IDB2Invoker_sqlecMethodManager, 0);
+    }
+
+    // SQLSTATE, routine name, specific name and message follow the null indicators
+    private unsafe bool PassesSqlArguments
+    {
+      get
+      {
+        return (_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_DB2SQL_PROC) ||
+               (_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_SQL);
+      }
+    }
+
+    // The call type is passed to table functions and to routines declared with a final call
+    private unsafe bool PassesCallType
+    {
+      get
+      {
+        return ((_ufob->flow.routineAttributes & SQLRI_UDF_FINLCALL) != 0) ||
+               (_ufob->flow.routineType == sqlriUfobRoutineType.SQLRI_FUNTYPE_TFUNT);
+      }
+    }
+
+    ///<summary>Internal method.</summary>
+    internal unsafe Type[] GetTypeArray()
+    {
+      int i, j = 0;
+      sqlecTrace.FncEntry((int)TracePoints.IDB2Invoker_GetTypeArray);
+
+      // A main routine takes the number of user parameters and the whole argument array
+      if (_ufob->flow.progType == sqlriUfobProgType.SQLRI_PROGTYPE_MAIN)
+      {
+        sqlecTrace.FncRetCode((int)TracePoints.IDB2Invoker_GetTypeArray, 0);
+        return new Type[] { typeof(Int32), typeof(Object[]) };
+      }
+
+      Type[] typeArray = new Type[_methodParameterArray.Length];
+      for (i = 0; i < _numUserParameters; i++)
+      {
+        typeArray[j++] = MapParamToType(&(_ufob->noflow.psr[i].pflow));
+      }
+      if (_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_SQL)
+      {
+        for (i = 0; i < _numUserParameters; i++)
+        {
+          typeArray[j++] = ((_ufob->noflow.psr[i].pflow.psrFlags & SQLRI_UDF_OUT) != 0) ?
+                           typeof(Int16).MakeByRefType() : typeof(Int16);
+        }
+      }
+      else if (_numNullParams > 0)
+      {
+        typeArray[j++] = typeof(Int16[]);
+      }
+      if (PassesSqlArguments)
+      {
+        typeArray[j++] = typeof(String).MakeByRefType();
+        typeArray[j++] = typeof(String);
+        typeArray[j++] = typeof(String);
+        typeArray[j++] = typeof(String).MakeByRefType();
+      }
+      if (null != _scratchpad)
+      {
+        typeArray[j++] = typeof(Byte[]);
+      }
+      if (PassesCallType)
+      {
+        typeArray[j++] = typeof(Int32);
+      }
+      if (null != _dbInfo)
+      {
+        typeArray[j++] = typeof(IBM.Data.DB2.sqludf_dbinfo);
+      }
+      sqlecTrace.FncRetCode((int)TracePoints.IDB2Invoker_GetTypeArray, 0);
+      return typeArray;
+    }
+
+    ///<summary>Internal method.</summary>
+    internal unsafe bool LoadMethod()
+    {
+      bool loaded = false;
+      sqlecTrace.FncEntry((int)TracePoints.IDB2Invoker_LoadMethod);
+      try
+      {
+        _loadedMethod = sqlecAssemblyLoaderClass.GetAssembly(_modPath).GetType(_typeName).GetMethod(this);
+        loaded = true;
+      }
+      catch (Exception e)
+      {
+        while (null != e.InnerException)
+          e = e.InnerException;
+        sqlecTrace.LogErrStr((int)TracePoints.IDB2Invoker_LoadMethod,
+                             (int)TracePoints.IDB2Invoker_LoadMethod_1,
+                             e.ToString(),
+                             0,
+                             (int)SeverityLevels.SQLEC_SEVERITY_ERROR);
+        sqlecNativeInterfaces.sqlecSetCAClassNotFound((IntPtr)_sqlca, (IntPtr)_ufob, e.Message);
+      }
+      sqlecTrace.FncRetCode((int)TracePoints.IDB2Invoker_LoadMethod, (loaded ? 0 : 1));
+      return loaded;
+    }
+
     // "start" of the meaty stuff...
     internal unsafe void InvokeMethod()
     {

@@ -368,5 +368,61 @@ namespace IBM.Data.DB2.Routine
          sqlecTrace.FncRetCode(  23 /* sqlecRoutineLoaderClass_sqlecSetupUserDomain */ , 0 ) ;
 
       }   // sqlecSetupUserDomain
+
+      /// This function verifies that the engine's ufob and the managed mirror
+
+      /// of it, sqlecUfob, have the same size
+
+      /// \param 1 A native address of the ufob
+      /// \param 2 the size of the ufob as the engine lays it out
+      /// \param 3 A native address of sqlca
+
+      public unsafe void sqlecVerifyDotNetUfob( IntPtr ufob , int ufob_size , IntPtr pSqlca )
+      {
+
+         sqlecTrace.FncEntry( 19 /* sqlecRoutineLoaderClass_sqlecVerifyDotNetUfob */ ) ;
+
+         if ( sizeof( sqlecUfob ) != ufob_size )
+         {
+            string sizes = "Native ufob size " + ufob_size +
+                           " differs from managed ufob size " + sizeof( sqlecUfob );
+
+            sqlecTrace.LogErrStr( 19 ,
+                                  10 ,
+                                  sizes , 0 , 1 /* SQLT_FFSL_SEV */ );
+
+            sqlecNativeInterfaces.sqlecSetCAStartFailed( pSqlca , sizes );
+         }
+
+         sqlecTrace.FncRetCode( 19 /* sqlecRoutineLoaderClass_sqlecVerifyDotNetUfob */ , 0 ) ;
+
+      }   // sqlecVerifyDotNetUfob
+
+      /// This function ends the native context that sqlecRunDotNetRoutine keeps
+
+      /// open for a routine returning result sets
+
+      /// \param 1 the native thread whose context is cleared
+      /// \param 2 A native address of the ufob of the routine
+      /// \param 3 non-zero to also drop the cached method manager of the ufob
+
+      public void sqlecCloseNativeContext( IntPtr nativeThreadID , IntPtr inUfob , int cleanup )
+      {
+
+         sqlecTrace.FncEntry( 20 /* sqlecRoutineLoaderClass_sqlecClearNativeContext */ ) ;
+
+         DB2Context.ClearNativeInternalContext( nativeThreadID );
+
+         if ( 0 != cleanup )
+         {
+            lock ( __methodManagerHash.SyncRoot )
+            {
+               __methodManagerHash.Remove( inUfob );
+            }
+         }
+
+         sqlecTrace.FncRetCode( 20 /* sqlecRoutineLoaderClass_sqlecClearNativeContext */ , 0 ) ;
+
+      }   // sqlecCloseNativeContext
    }
 }
