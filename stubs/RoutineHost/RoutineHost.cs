@@ -27,7 +27,6 @@ namespace RoutineHost
     /// </summary>
     public static int Main(string[] args)
     {
-      TextWriter output = Console.Out;
       HostUfob ufob;
       try
       {
@@ -35,8 +34,8 @@ namespace RoutineHost
       }
       catch (FormatException e)
       {
-        output.WriteLine(e.Message);
-        output.WriteLine(Usage);
+        Console.WriteLine(e.Message);
+        Console.WriteLine(Usage);
         return 2;
       }
       using (ufob)
@@ -45,13 +44,13 @@ namespace RoutineHost
         loader.sqlecSetupUserDomain(ufob.Sqlca, ufob.ExecutionControl);
         if (ufob.SqlCode < 0)
         {
-          output.WriteLine("setup: " + ufob.DescribeSqlca());
+          Console.WriteLine("setup: " + ufob.DescribeSqlca());
           return 1;
         }
         loader.sqlecVerifyDotNetUfob(ufob.Ufob, HostUfob.UfobSize, ufob.Sqlca);
         if (ufob.SqlCode < 0)
         {
-          output.WriteLine("verify: " + ufob.DescribeSqlca());
+          Console.WriteLine("verify: " + ufob.DescribeSqlca());
           return 1;
         }
 
@@ -63,7 +62,7 @@ namespace RoutineHost
           if (fetch && fetchesDone)
             continue;
           ufob.Call(loader, callType);
-          ufob.Print(output);
+          ufob.Print(Console.Out);
           if (ufob.SqlCode < 0)
           {
             rc = 1;
@@ -412,9 +411,14 @@ namespace RoutineHost
     {
       IntPtr memory = Marshal.AllocHGlobal(bytes);
       _allocations.Add(memory);
+      Zero(memory, bytes);
+      return memory;
+    }
+
+    private static void Zero(IntPtr memory, int bytes)
+    {
       for (int i = 0; i < bytes; i++)
         ((byte*)memory)[i] = 0;
-      return memory;
     }
 
     private static ushort SetText(sbyte* target, int room, string text)
@@ -497,13 +501,10 @@ namespace RoutineHost
     /// </summary>
     public void Call(Idb2RoutineLoaderClass loader, int callType)
     {
-      for (int i = 0; i < sizeof(sqlecSqlca); i++)
-        ((byte*)Sqlca)[i] = 0;
-      for (int i = 0; i <= sqlecMethodManager.SQL_MAX_MESSAGE; i++)
-        ((byte*)InvokerMessage)[i] = 0;
-      for (int i = 0; i < 6; i++)
-        ((byte*)InvokerSqlState)[i] = 0;
-      *(int*)ProcessReturn = 0;
+      Zero(Sqlca, sizeof(sqlecSqlca));
+      Zero(InvokerMessage, sqlecMethodManager.SQL_MAX_MESSAGE + 1);
+      Zero(InvokerSqlState, 6);
+      Zero(ProcessReturn, sizeof(int));
       _ufob->noflow.calltype = (sqludf_call_type)callType;
       loader.sqlecRunDotNetRoutine(Ufob, Sqlca, NativeThreadID, InvokerSqlState, InvokerMessage,
                                    Scratchpad, DbInfo, ProcessReturn);
@@ -528,15 +529,15 @@ namespace RoutineHost
 
     public void Print(TextWriter output)
     {
-      output.WriteLine("call type " + CallType + ": " + DescribeSqlca());
+      Console.WriteLine("call type " + CallType + ": " + DescribeSqlca());
       sqlriUfobParmStyle style = _ufob->flow.parmStyle;
       if (sqlriUfobParmStyle.SQLRI_PARMSTYLE_SQL == style || sqlriUfobParmStyle.SQLRI_PARMSTYLE_DB2SQL_PROC == style)
-        output.WriteLine("  SQLSTATE '" + RoutineSqlState + "', message '" + RoutineMessage + "'");
-      output.WriteLine("  processReturn " + *(int*)ProcessReturn);
+        Console.WriteLine("  SQLSTATE '" + RoutineSqlState + "', message '" + RoutineMessage + "'");
+      Console.WriteLine("  processReturn " + *(int*)ProcessReturn);
       for (int i = 0; i < _parameters.Count; i++)
       {
         if (_parameters[i].IsOut)
-          output.WriteLine("  " + i + " " + _parameters[i].Text + " -> " + Output(i) +
+          Console.WriteLine("  " + i + " " + _parameters[i].Text + " -> " + Output(i) +
                            ", indicator " + *_ufob->noflow.psr[i].pnoflow.nptr);
       }
     }
