@@ -813,10 +813,11 @@ namespace IBM.Data.DB2.Routine
         case SQLZ_TYP_DBCLOB:
           {
             int length;
-            // This length is passed to PtrToStringUni as a character count.
+            // The length is a count of bytes, as SetParamReturnValue writes it, and PtrToStringUni
+            // takes a count of characters.
             length = *(int*)pPsr->pnoflow.vptr;
             IntPtr dataAddress = (IntPtr)((Int64)(pPsr->pnoflow.vptr) + 4);
-            routineArray[arrayLocation] = Marshal.PtrToStringUni(dataAddress, length);
+            routineArray[arrayLocation] = Marshal.PtrToStringUni(dataAddress, length / 2);
           }
           break;
         case SQLZ_TYP_XMLLOB:

@@ -248,6 +248,9 @@ namespace IBM.Data.DB2.Routine
       public unsafe void sqlecSetupUserDomain( IntPtr sqlca , int permissionFlag )
       {
 
+         // Kept outside the try so that a failed setup can unload the domain it created
+         System.AppDomain userDomain = null;
+
          sqlecTrace.FncEntry( 23 /* sqlecRoutineLoaderClass_sqlecSetupUserDomain */ ) ;
          try
          {
@@ -260,7 +263,7 @@ namespace IBM.Data.DB2.Routine
 
             // permissionFlag must be 1 to 5; any other value makes the index throw, and the catch
             // reports it as a start failure.
-            System.AppDomain userDomain =
+            userDomain =
                                     System.AppDomain.CreateDomain( _domainNames[permissionFlag-1] , null, ads );
 
             // Flag 5 (the unsafe domain) keeps the default policy and gets no restrictions.
@@ -363,6 +366,10 @@ namespace IBM.Data.DB2.Routine
             sqlecNativeInterfaces.sqlecSetCAStartFailed(
                                                     sqlca ,
                                                     "6" );
+
+            // A domain created before the failure never got its policy, so it is not kept
+            if ( null != userDomain )
+               System.AppDomain.Unload( userDomain );
          }
 
          sqlecTrace.FncRetCode(  23 /* sqlecRoutineLoaderClass_sqlecSetupUserDomain */ , 0 ) ;

@@ -196,8 +196,8 @@ namespace RoutineHost
       else if (IsBit)
         *(short*)buffer = (short)Copy(FromHex(Value), buffer + 2, (uint)Length);
       else
-        // strings go as a count of characters followed by UTF-16 text
-        *(int*)buffer = Copy(Encoding.Unicode.GetBytes(Value), buffer + 4, 2 * (uint)Length) / 2;
+        // strings go as a count of bytes followed by UTF-16 text
+        *(int*)buffer = Copy(Encoding.Unicode.GetBytes(Value), buffer + 4, 2 * (uint)Length);
     }
 
     /// <summary>

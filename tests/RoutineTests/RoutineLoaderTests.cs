@@ -99,6 +99,9 @@ namespace RoutineTests
       Assert.Contains("19 OUT:BLOB(8) -> 030201, indicator 0", output);
       Assert.Contains("20 OUT:VARCHAR(4) FORBIT -> A1B2, indicator 0", output);
       Assert.Contains("21 OUT:XML(32) -> <a>1</a>, indicator 0", output);
+
+      output = Run(0, "-style", "GENERAL", "-calls", "2", "Routines.dll:Routines!Exclaim", "INOUT:VARGRAPHIC(10)=ab");
+      Assert.EndsWith("0 INOUT:VARGRAPHIC(10) -> ab!!, indicator 0", output.TrimEnd());
     }
 
     [Fact]

@@ -24,6 +24,12 @@ public static class Routines
     xmlOut = xml;
   }
 
+  // INOUT string: a second call reads back what the first one wrote
+  public static void Exclaim(ref string text)
+  {
+    text += "!";
+  }
+
   // PARAMETER STYLE SQL scalar function: the first argument, or the second where it is null
   public static void Nvl(int a, int b, out int result, short aInd, short bInd, ref short resultInd,
                          ref string sqlstate, string name, string specific, ref string message)
