@@ -19,27 +19,27 @@ namespace IBM.Data.DB2.Routine
 
     internal sqlecTypeClass(Assembly sourceAssembly, String className)
     {
-      sqlecTrace.FncEntry(3);
+      sqlecTrace.FncEntry(sqlecTraceConst.SQLT_sqlecTypeClass);
       // Passing true makes GetType throw when the class is missing, so _thisType is never null
       // after construction.
       _thisType = sourceAssembly.GetType(className, true);
       _loadedMethods = new Hashtable();
-      sqlecTrace.LogErrStr(3, 10, _thisType.FullName, 0, 4);
-      sqlecTrace.FncRetCode(3, 0);
+      sqlecTrace.LogErrStr(sqlecTraceConst.SQLT_sqlecTypeClass, 10, _thisType.FullName, 0, sqlecTrace.SQLT_FFSL_INF);
+      sqlecTrace.FncRetCode(sqlecTraceConst.SQLT_sqlecTypeClass, 0);
     }
 
     ~sqlecTypeClass()
     {
-      sqlecTrace.FncEntry(4);
-      sqlecTrace.LogErrStr(4, 10, _thisType?.FullName, 0, 4);
+      sqlecTrace.FncEntry(sqlecTraceConst.SQLT_DSsqlecTypeClass);
+      sqlecTrace.LogErrStr(sqlecTraceConst.SQLT_DSsqlecTypeClass, 10, _thisType?.FullName, 0, sqlecTrace.SQLT_FFSL_INF);
       _loadedMethods = null;
       _thisType = null;
-      sqlecTrace.FncRetCode(4, 0);
+      sqlecTrace.FncRetCode(sqlecTraceConst.SQLT_DSsqlecTypeClass, 0);
     }
 
     internal MethodInfo GetMethod(sqlecMethodManager methodManager)
     {
-      sqlecTrace.FncEntry(5);
+      sqlecTrace.FncEntry(sqlecTraceConst.SQLT_sqlecTypeClass_GetMethod);
       MethodInfo thisMethod;
 
       // An empty hash name has no cache key, so the method is looked up again on every call.
@@ -66,13 +66,13 @@ namespace IBM.Data.DB2.Routine
         thisMethod = LoadMethod(methodManager);
       }
       
-      sqlecTrace.FncRetCode(5, 0);
+      sqlecTrace.FncRetCode(sqlecTraceConst.SQLT_sqlecTypeClass_GetMethod, 0);
       return thisMethod;
     }
 
     unsafe private MethodInfo LoadMethod(sqlecMethodManager methodManager)
     {
-      sqlecTrace.FncEntry(6);
+      sqlecTrace.FncEntry(sqlecTraceConst.SQLT_sqlecTypeClass_LoadMethod);
       Type[]      typeSpec     = methodManager.GetTypeArray();
       MethodInfo  thisMethod   = null;
 
@@ -94,10 +94,10 @@ namespace IBM.Data.DB2.Routine
 
       if (null == thisMethod)
       {
-        sqlecTrace.TraceError(6, 10, methodManager._sqlca->sqlcode);
+        sqlecTrace.TraceError(sqlecTraceConst.SQLT_sqlecTypeClass_LoadMethod, 10, methodManager._sqlca->sqlcode);
         throw new Exception("Matching method " + methodManager._functionName + " not found in assembly " + methodManager._modPath + ", class " + methodManager._typeName);
       }
-      sqlecTrace.FncRetCode(6, 0);
+      sqlecTrace.FncRetCode(sqlecTraceConst.SQLT_sqlecTypeClass_LoadMethod, 0);
       return thisMethod;
     }
   }
@@ -113,7 +113,7 @@ namespace IBM.Data.DB2.Routine
     /// </summary>
     internal sqlecAssemblyClass(String modPath)
     {
-      sqlecTrace.FncEntry(7);
+      sqlecTrace.FncEntry(sqlecTraceConst.SQLT_sqlecAssemblyClass);
       bool useLoadFrom = true;
       int i = -1;
       
@@ -192,17 +192,17 @@ namespace IBM.Data.DB2.Routine
       }
 
       _loadedTypes = new Hashtable();
-      sqlecTrace.LogErrStr(7, 10, _thisAssembly.FullName, 0, 4);
-      sqlecTrace.FncRetCode(7, i);
+      sqlecTrace.LogErrStr(sqlecTraceConst.SQLT_sqlecAssemblyClass, 10, _thisAssembly.FullName, 0, sqlecTrace.SQLT_FFSL_INF);
+      sqlecTrace.FncRetCode(sqlecTraceConst.SQLT_sqlecAssemblyClass, i);
     }
 
     ~sqlecAssemblyClass()
     {
-      sqlecTrace.FncEntry(8);
-      sqlecTrace.LogErrStr(8, 10, _thisAssembly?.FullName, 0, 4);
+      sqlecTrace.FncEntry(sqlecTraceConst.SQLT_DSsqlecAssemblyClass);
+      sqlecTrace.LogErrStr(sqlecTraceConst.SQLT_DSsqlecAssemblyClass, 10, _thisAssembly?.FullName, 0, sqlecTrace.SQLT_FFSL_INF);
       _loadedTypes = null;
       _thisAssembly = null;
-      sqlecTrace.FncRetCode(8, 0);
+      sqlecTrace.FncRetCode(sqlecTraceConst.SQLT_DSsqlecAssemblyClass, 0);
     }
 
     /// <summary>
@@ -210,7 +210,7 @@ namespace IBM.Data.DB2.Routine
     /// </summary>
     internal sqlecTypeClass GetType(String className)
     {
-      sqlecTrace.FncEntry(9);
+      sqlecTrace.FncEntry(sqlecTraceConst.SQLT_sqlecAssemblyClass_GetType);
       sqlecTypeClass thisType = (sqlecTypeClass)_loadedTypes[className];
 
       if (null == thisType)
@@ -225,7 +225,7 @@ namespace IBM.Data.DB2.Routine
           }
         }
       }
-      sqlecTrace.FncRetCode(9, 0);
+      sqlecTrace.FncRetCode(sqlecTraceConst.SQLT_sqlecAssemblyClass_GetType, 0);
       return thisType;
     }
   }
@@ -240,18 +240,18 @@ namespace IBM.Data.DB2.Routine
 
     static sqlecAssemblyLoaderClass()
     {
-      sqlecTrace.FncEntry(10);
+      sqlecTrace.FncEntry(sqlecTraceConst.SQLT_sqlecAssemblyLoaderClass);
       // This runs once, before the first assembly lookup, and moves the process working directory
       // to the sibling "function" folder. Relative module paths resolve against that folder.
       Directory.SetCurrentDirectory("..");
       Directory.SetCurrentDirectory("function");
       __loadedAssemblies = new Hashtable();
-      sqlecTrace.FncRetCode(10, 0);
+      sqlecTrace.FncRetCode(sqlecTraceConst.SQLT_sqlecAssemblyLoaderClass, 0);
     }
     
     internal static sqlecAssemblyClass GetAssembly(String modPath)
     {  
-      sqlecTrace.FncEntry(11);
+      sqlecTrace.FncEntry(sqlecTraceConst.SQLT_sqlecAssemblyLoaderClass_GetAssembly);
       sqlecAssemblyClass thisAssembly = (sqlecAssemblyClass)__loadedAssemblies[modPath];
       
       if (null == thisAssembly)
@@ -266,7 +266,7 @@ namespace IBM.Data.DB2.Routine
           }
         }
       }
-      sqlecTrace.FncRetCode(11, 0);
+      sqlecTrace.FncRetCode(sqlecTraceConst.SQLT_sqlecAssemblyLoaderClass_GetAssembly, 0);
       return thisAssembly;
     }
   }

@@ -64,12 +64,11 @@ namespace IBM.Data.DB2.Routine
       static sqlecRoutineLoaderClass ()
       {
 
-         // 17 is SQLT_sqlecRoutineLoaderClass.
-         sqlecTrace.FncEntry( 17 /* SQLT_sqlecRoutineLoaderClass */ );
+         sqlecTrace.FncEntry( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass );
          __assemblyLoaderRef = new sqlecAssemblyLoaderClass();
          __contextRef = new DB2Context();
          __methodManagerHash = new System.Collections.Hashtable();
-         sqlecTrace.FncRetCode( 17 /* SQLT_sqlecRoutineLoaderClass */ , 0 ) ;
+         sqlecTrace.FncRetCode( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass , 0 ) ;
       } // sqlecRoutineLoaderClass
 
       /// Running a .NET routine on the CLR server side
@@ -115,7 +114,7 @@ namespace IBM.Data.DB2.Routine
 
          sqlecTrace.SetTraceStatus();
 
-         sqlecTrace.FncEntry( 18 /* sqlecRunDotNetRoutine */ );
+         sqlecTrace.FncEntry( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecRunDotNetRoutine );
          try
          {
              bool methodLoaded = true;
@@ -169,20 +168,20 @@ namespace IBM.Data.DB2.Routine
             // Matches only SecurityException itself, not subclasses, because the type is compared
             // exactly.
             if ( typeof(SecurityException).Equals( e.GetType() ))
-               sqlecTrace.LogErrStr( 18 ,
+               sqlecTrace.LogErrStr( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecRunDotNetRoutine ,
                                      5 ,
                                      @"The following exception means the method made a demand "+
                                      @"prohibited by the EXECUTION CONTROL of the routine.  "+
                                      @"Such demands include, but are not limited to, native "+
                                      @"code execution, file access permissions, and networking "+
                                      @"permissions beyond accessing" + "DB2.",
-                                     sqlca->sqlcode , 2 /* SQLT_FFSL_ERR */ );
+                                     sqlca->sqlcode , sqlecTrace.SQLT_FFSL_ERR );
 
             // Probe 10 logs the full exception text, with its stack, after the probe 5
             // explanation.
-            sqlecTrace.LogErrStr( 18 ,
+            sqlecTrace.LogErrStr( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecRunDotNetRoutine ,
                                  10 ,
-                                 e.ToString() , sqlca->sqlcode , 2 /* SQLT_FFSL_ERR */ );
+                                 e.ToString() , sqlca->sqlcode , sqlecTrace.SQLT_FFSL_ERR );
          }
 
          try
@@ -223,13 +222,13 @@ namespace IBM.Data.DB2.Routine
             // by the routine.
             sqlecNativeInterfaces.sqlecSetCAException( pSqlca , ufob , "Cleanup: " + e.Message );
 
-            sqlecTrace.LogErrStr( 18 , 30 ,
-                                  "Cleanup: " + e.ToString() , sqlca->sqlcode , 2 );
+            sqlecTrace.LogErrStr( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecRunDotNetRoutine , 30 ,
+                                  "Cleanup: " + e.ToString() , sqlca->sqlcode , sqlecTrace.SQLT_FFSL_ERR );
          }
          finally
          {
              // Traces the final sqlcode whichever path was taken.
-             sqlecTrace.FncRetCode( 18 ,
+             sqlecTrace.FncRetCode( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecRunDotNetRoutine ,
                                     sqlca->sqlcode );
          }
       } // sqlecRunDotNetRoutine
@@ -251,7 +250,7 @@ namespace IBM.Data.DB2.Routine
          // Kept outside the try so that a failed setup can unload the domain it created
          System.AppDomain userDomain = null;
 
-         sqlecTrace.FncEntry( 23 /* sqlecRoutineLoaderClass_sqlecSetupUserDomain */ ) ;
+         sqlecTrace.FncEntry( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecSetupUserDomain ) ;
          try
          {
             // add our customer configuration bindings to modify the assembly binding and probing
@@ -358,9 +357,9 @@ namespace IBM.Data.DB2.Routine
          {
             // Logged as severe (1); sqlca gets a start failure with reason "6", and the return
             // trace still reports 0.
-            sqlecTrace.LogErrStr( 23 ,
+            sqlecTrace.LogErrStr( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecSetupUserDomain ,
                                       10 ,
-                                      e.ToString() , 0 , 1 /* SQLT_FFSL_SEV */ );
+                                      e.ToString() , 0 , sqlecTrace.SQLT_FFSL_SEV );
 
             // This is the same code set sqlrFMPExecuteMethod uses for permission grant errors
             sqlecNativeInterfaces.sqlecSetCAStartFailed(
@@ -372,7 +371,7 @@ namespace IBM.Data.DB2.Routine
                System.AppDomain.Unload( userDomain );
          }
 
-         sqlecTrace.FncRetCode(  23 /* sqlecRoutineLoaderClass_sqlecSetupUserDomain */ , 0 ) ;
+         sqlecTrace.FncRetCode(  sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecSetupUserDomain , 0 ) ;
 
       }   // sqlecSetupUserDomain
 
@@ -387,21 +386,21 @@ namespace IBM.Data.DB2.Routine
       public unsafe void sqlecVerifyDotNetUfob( IntPtr ufob , int ufob_size , IntPtr pSqlca )
       {
 
-         sqlecTrace.FncEntry( 19 /* sqlecRoutineLoaderClass_sqlecVerifyDotNetUfob */ ) ;
+         sqlecTrace.FncEntry( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecVerifyDotNetUfob ) ;
 
          if ( sizeof( sqlecUfob ) != ufob_size )
          {
             string sizes = "Native ufob size " + ufob_size +
                            " differs from managed ufob size " + sizeof( sqlecUfob );
 
-            sqlecTrace.LogErrStr( 19 ,
+            sqlecTrace.LogErrStr( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecVerifyDotNetUfob ,
                                   10 ,
-                                  sizes , 0 , 1 /* SQLT_FFSL_SEV */ );
+                                  sizes , 0 , sqlecTrace.SQLT_FFSL_SEV );
 
             sqlecNativeInterfaces.sqlecSetCAStartFailed( pSqlca , sizes );
          }
 
-         sqlecTrace.FncRetCode( 19 /* sqlecRoutineLoaderClass_sqlecVerifyDotNetUfob */ , 0 ) ;
+         sqlecTrace.FncRetCode( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecVerifyDotNetUfob , 0 ) ;
 
       }   // sqlecVerifyDotNetUfob
 
@@ -416,7 +415,7 @@ namespace IBM.Data.DB2.Routine
       public void sqlecCloseNativeContext( IntPtr nativeThreadID , IntPtr inUfob , int cleanup )
       {
 
-         sqlecTrace.FncEntry( 20 /* sqlecRoutineLoaderClass_sqlecClearNativeContext */ ) ;
+         sqlecTrace.FncEntry( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecClearNativeContext ) ;
 
          DB2Context.ClearNativeInternalContext( nativeThreadID );
 
@@ -428,7 +427,7 @@ namespace IBM.Data.DB2.Routine
             }
          }
 
-         sqlecTrace.FncRetCode( 20 /* sqlecRoutineLoaderClass_sqlecClearNativeContext */ , 0 ) ;
+         sqlecTrace.FncRetCode( sqlecTraceConst.SQLT_sqlecRoutineLoaderClass_sqlecClearNativeContext , 0 ) ;
 
       }   // sqlecCloseNativeContext
    }

@@ -12,7 +12,7 @@ namespace IBM.Data.DB2.Routine
 
       /// <summary>
       /// Trace IDs passed as fncID to sqlecTrace; the numbers must match what the native trace
-      /// formatter expects, and several are written as literals in the loader code.
+      /// formatter expects.
       /// </summary>
       internal const int SQLT_SQLEC_DOT_NET_DRIVER = 2 ;   // MiscTraceContext.java
 
@@ -48,10 +48,6 @@ namespace IBM.Data.DB2.Routine
       internal const int SQLT_sqlecMethodManager_ProcessReturnParameters
                                                           = 16 ;   // Method.cs
 
-      /// <summary>
-      /// Written as literals 17, 18 and 23 in sqlecRoutineLoaderClass, so renumbering here also
-      /// means editing those call sites.
-      /// </summary>
       internal const int SQLT_sqlecRoutineLoaderClass     = 17 ;   // c#
 
       internal const int SQLT_sqlecRoutineLoaderClass_sqlecRunDotNetRoutine = 18 ;   // c#
