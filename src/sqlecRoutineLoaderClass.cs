@@ -266,7 +266,7 @@ namespace IBM.Data.DB2.Routine
                                     System.AppDomain.CreateDomain( _domainNames[permissionFlag-1] , null, ads );
 
             // Flag 5 (the unsafe domain) keeps the default policy and gets no restrictions.
-            if ( /* sqlecFLM_TRUSTED */ 5 != permissionFlag )
+            if ( SQLEC_UNSAFE_DOMAIN != permissionFlag )
             {
                // Create a coding group for this appdomain
                PolicyLevel pl = PolicyLevel.CreateAppDomainLevel() ;
@@ -292,10 +292,10 @@ namespace IBM.Data.DB2.Routine
                permSet.AddPermission( new DB2Permission( PermissionState.Unrestricted ) );
 
                // support more permissions beyong EXECUTION by using flags
-               if ( 2 <= permissionFlag )
+               if ( SQLEC_FILEREAD_DOMAIN <= permissionFlag )
                {
                    FileIOPermission f1 = new FileIOPermission(System.Security.Permissions.PermissionState.None);
-                   if ( 3 <= permissionFlag )
+                   if ( SQLEC_FILEWRITE_DOMAIN <= permissionFlag )
                        f1.AllFiles = ( FileIOPermissionAccess.Read        |
                                        FileIOPermissionAccess.Write       |
                                        FileIOPermissionAccess.Append      );
@@ -305,7 +305,7 @@ namespace IBM.Data.DB2.Routine
                }
 
                // support more permissions beyong EXECUTION by using INTEGER constant
-               if ( /* sqlecFLM_NETFULLTRUST */ 4 == permissionFlag )
+               if ( SQLEC_NETWORK_DOMAIN == permissionFlag )
                {
                   permSet.AddPermission( new SocketPermission( PermissionState.Unrestricted ));
                   permSet.AddPermission( new WebPermission( PermissionState.Unrestricted ));
