@@ -29,17 +29,16 @@ namespace IBM.Data.DB2.Routine
     /// </summary>
     internal unsafe sqlecDbinfo(sqlec_udf_dbinfo* dbinfo)
     {
-      internal_dbname   = new String((sbyte*)&dbinfo->dbname, 0, dbinfo->dbnamelen);
-      internal_authid   = new String((sbyte*)&dbinfo->authid, 0, dbinfo->authidlen);
-      internal_tbschema = new String((sbyte*)&dbinfo->tbschema, 0, dbinfo->tbschemalen);
-      internal_tbname   = new String((sbyte*)&dbinfo->tbname, 0, dbinfo->tbnamelen);
-      internal_colname  = new String((sbyte*)&dbinfo->colname, 0, dbinfo->colnamelen);
+      internal_dbname   = new String(dbinfo->dbname, 0, dbinfo->dbnamelen);
+      internal_authid   = new String(dbinfo->authid, 0, dbinfo->authidlen);
+      internal_tbschema = new String(dbinfo->tbschema, 0, dbinfo->tbschemalen);
+      internal_tbname   = new String(dbinfo->tbname, 0, dbinfo->tbnamelen);
+      internal_colname  = new String(dbinfo->colname, 0, dbinfo->colnamelen);
       // ver_rel fills its 8 bytes, or ends at a null byte
-      sbyte* ver_rel = (sbyte*)&dbinfo->ver_rel;
       int ver_rel_len = 0;
-      while (ver_rel_len < sizeof(sqlec_udf_dbinfo.ac) && 0 != ver_rel[ver_rel_len])
+      while (ver_rel_len < sqlecDB2Constants.SQLUDF_SH_IDENT_LEN && 0 != dbinfo->ver_rel[ver_rel_len])
         ver_rel_len++;
-      internal_ver_rel  = new String(ver_rel, 0, ver_rel_len);
+      internal_ver_rel  = new String(dbinfo->ver_rel, 0, ver_rel_len);
       internal_appl_id  = (null == dbinfo->appl_id) ? "" : new String(dbinfo->appl_id);
       internal_platform = dbinfo->platform;
       internal_codepg   = dbinfo->codepg;

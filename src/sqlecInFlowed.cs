@@ -68,21 +68,11 @@ namespace IBM.Data.DB2.Routine
         public sbyte* udf_environ;
         public sbyte* current_splist_in_ufob;
         /// <summary>
-        /// Fixed 56-byte block sized by StructLayout, not by its single UInt64 field; the size must
-        /// stay 56 so the expansion pointer after it lands at the offset the engine expects.
+        /// Seven UInt64 values, 56 bytes; the size must stay 56 so the expansion pointer after it
+        /// lands at the offset the engine expects.
         /// </summary>
-        unsafe public sqlecUfobNotFlowedExpansion.w reserved;
+        public fixed UInt64 reserved[7];
         public sbyte* expansion;
-        /// <summary>
-        /// Size here fixes the native footprint: 56 bytes, i.e. room for seven UInt64 values,
-        /// though only the first is declared as a field.
-        /// </summary>
-        [StructLayout(LayoutKind.Sequential, Size = 56)]
-        [UnsafeValueType]
-        public unsafe struct w
-        {
-            public UInt64 FixedElementField;
-        }
     };
     /// <summary>
     /// Both members overlay offset 0, so a length is read either as one Int16 or as the decimal
@@ -138,96 +128,29 @@ namespace IBM.Data.DB2.Routine
     unsafe internal struct sqlec_udf_dbinfo
     {
         public UInt16 dbnamelen;
-        unsafe public sqlec_udf_dbinfo.x dbname;
+        public fixed sbyte dbname[sqlecDB2Constants.SQLUDF_MAX_IDENT_LEN];
         public UInt16 authidlen;
-        unsafe public sqlec_udf_dbinfo.y authid;
+        public fixed sbyte authid[sqlecDB2Constants.SQLUDF_MAX_IDENT_LEN];
         public db_cdpg codepg;
         public UInt16 tbschemalen;
-        unsafe public sqlec_udf_dbinfo.z tbschema;
+        public fixed sbyte tbschema[sqlecDB2Constants.SQLUDF_MAX_IDENT_LEN];
         public UInt16 tbnamelen;
-        unsafe public sqlec_udf_dbinfo.aa tbname;
+        public fixed sbyte tbname[sqlecDB2Constants.SQLUDF_MAX_IDENT_LEN];
         public UInt16 colnamelen;
-        unsafe public sqlec_udf_dbinfo.ab colname;
-        /// <summary>
-        /// Eight bytes, per the Size on ac.
-        /// </summary>
-        unsafe public sqlec_udf_dbinfo.ac ver_rel;
-        unsafe public sqlec_udf_dbinfo.ad resd0;
+        public fixed sbyte colname[sqlecDB2Constants.SQLUDF_MAX_IDENT_LEN];
+        public fixed sbyte ver_rel[sqlecDB2Constants.SQLUDF_SH_IDENT_LEN];
+        public fixed sbyte resd0[2];
         public DB2_UDF_PLATFORM platform;
         public ushort numtfcol;
-        unsafe public sqlec_udf_dbinfo.ae resd1;
+        public fixed sbyte resd1[2];
         public UInt32 procid;
-        unsafe public sqlec_udf_dbinfo.af resd2;
+        public fixed sbyte resd2[32];
         public ushort *tfcolumn;
         public sbyte *appl_id;
         public UInt32 dbpartitionnum;
         public ushort numdbpartitions;
         public UInt32 *dbpartitions;
-        unsafe public sqlec_udf_dbinfo.ag resd3;
-        /// <summary>
-        /// 128 bytes each for x, y, z, aa and ab; the 2, 4, 8 and 32 byte structs pad the reserved
-        /// and version slots, so the StructLayout sizes carry the layout.
-        /// </summary>
-        [StructLayout(LayoutKind.Sequential, Size = 128)]
-        [UnsafeValueType]
-        public unsafe struct y
-        {
-            public sbyte FixedElementField;
-        }
-        [StructLayout(LayoutKind.Sequential, Size = 128)]
-        [UnsafeValueType]
-        public unsafe struct ab
-        {
-            public sbyte FixedElementField;
-        }
-        [StructLayout(LayoutKind.Sequential, Size = 128)]
-        [UnsafeValueType]
-        public unsafe struct x
-        {
-            public sbyte FixedElementField;
-        }
-        [StructLayout(LayoutKind.Sequential, Size = 2)]
-        [UnsafeValueType]
-        public unsafe struct ad
-        {
-            public sbyte FixedElementField;
-        }
-        [StructLayout(LayoutKind.Sequential, Size = 2)]
-        [UnsafeValueType]
-        public unsafe struct ae
-        {
-            public sbyte FixedElementField;
-        }
-        [StructLayout(LayoutKind.Sequential, Size = 32)]
-        [UnsafeValueType]
-        public unsafe struct af
-        {
-            public sbyte FixedElementField;
-        }
-        [StructLayout(LayoutKind.Sequential, Size = 4)]
-        [UnsafeValueType]
-        public unsafe struct ag
-        {
-            public sbyte FixedElementField;
-        }
-        [StructLayout(LayoutKind.Sequential, Size = 128)]
-        [UnsafeValueType]
-        public unsafe struct aa
-        {
-            public sbyte FixedElementField;
-        }
-        [StructLayout(LayoutKind.Sequential, Size = 128)]
-        [UnsafeValueType]
-        public unsafe struct z
-        {
-            public sbyte FixedElementField;
-        }
-        [StructLayout(LayoutKind.Sequential, Size = 8)]
-        [UnsafeValueType]
-        public unsafe struct ac
-        {
-            public sbyte FixedElementField;
-        }
+        public fixed sbyte resd3[4];
     };
     /// <summary>
     /// The length field counts the bytes of data, which has room for 100 bytes; the block persists
@@ -236,13 +159,7 @@ namespace IBM.Data.DB2.Routine
     unsafe internal struct sqludf_scratchpad
     {
         public UInt32 length;
-        unsafe public sqludf_scratchpad.ah data;
-        [StructLayout(LayoutKind.Sequential, Size = 100)]
-        [UnsafeValueType]
-        public unsafe struct ah
-        {
-            public sbyte FixedElementField;
-        }
+        public fixed sbyte data[sqlecDB2Constants.SQLUDF_SCRATCHPAD_LEN];
     };
     internal enum sqlriUfobUdaCompRoutType
     {

@@ -153,7 +153,7 @@ namespace IBM.Data.DB2.Routine
         // The scratchpad lives in this manager, so it carries over between calls while cached
         sqludf_scratchpad* nativeScratchpad = (sqludf_scratchpad *)scratchpad.ToPointer();
         _scratchpad = new Byte[nativeScratchpad->length];
-        Marshal.Copy((IntPtr)(&nativeScratchpad->data), _scratchpad, 0, _scratchpad.Length);
+        Marshal.Copy((IntPtr)nativeScratchpad->data, _scratchpad, 0, _scratchpad.Length);
         _numOtherParams++;
       }
       if (PassesCallType)

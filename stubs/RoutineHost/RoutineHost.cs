@@ -436,10 +436,10 @@ namespace RoutineHost
     /// </summary>
     private void FillDbInfo(sqlec_udf_dbinfo* dbinfo, string user)
     {
-      dbinfo->dbnamelen = SetText((sbyte*)&dbinfo->dbname, 128, Environment.MachineName.ToUpperInvariant());
-      dbinfo->authidlen = SetText((sbyte*)&dbinfo->authid, 128, user);
+      dbinfo->dbnamelen = SetText(dbinfo->dbname, sqlecDB2Constants.SQLUDF_MAX_IDENT_LEN, Environment.MachineName.ToUpperInvariant());
+      dbinfo->authidlen = SetText(dbinfo->authid, sqlecDB2Constants.SQLUDF_MAX_IDENT_LEN, user);
       dbinfo->codepg.codepage = 1208;
-      SetText((sbyte*)&dbinfo->ver_rel, 8, string.Format(CultureInfo.InvariantCulture, "SQL{0:D2}{1:D2}{2}",
+      SetText(dbinfo->ver_rel, sqlecDB2Constants.SQLUDF_SH_IDENT_LEN, string.Format(CultureInfo.InvariantCulture, "SQL{0:D2}{1:D2}{2}",
               sqlecConstants.MAJOR_VERSION, sqlecConstants.MINOR_VERSION, sqlecConstants.FIXPACK_NUM));
       string applId = "*LOCAL." + Environment.MachineName + "." + DateTime.UtcNow.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
       dbinfo->appl_id = (sbyte*)Allocate(applId.Length + 1);
