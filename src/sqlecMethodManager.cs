@@ -433,7 +433,7 @@ namespace IBM.Data.DB2.Routine
       byte[] udfMessageBytes = null;
       IntPtr uniMessage = IntPtr.Zero;
       String setSQLSTATE = null;
-      int* success = (int *)(void *)processReturn;
+      int* success = (int *)processReturn;
 
       sqlecTrace.FncEntry((int)TracePoints.IDB2Invoker_ProcessReturnParameters);
 
@@ -593,21 +593,21 @@ namespace IBM.Data.DB2.Routine
           // The unmanaged copy is freed on both the error and the normal path. Zeroing the pointer
           // keeps the later check from freeing it a second time.
           Marshal.FreeHGlobal(uniMessage);
-          uniMessage = (IntPtr)0;
+          uniMessage = IntPtr.Zero;
           sqlecTrace.FncRetCode((int)TracePoints.IDB2Invoker_ProcessReturnParameters, 1);
           return succesful;
         }
         Marshal.FreeHGlobal(uniMessage);
-        uniMessage = (IntPtr)0;
+        uniMessage = IntPtr.Zero;
       }
       
       // Flag success
       succesful = true;
 
-      if (uniMessage != (IntPtr)0)
+      if (uniMessage != IntPtr.Zero)
       {
         Marshal.FreeHGlobal(uniMessage);
-        uniMessage = (IntPtr)0;
+        uniMessage = IntPtr.Zero;
       }
 
       sqlecTrace.FncRetCode((int)TracePoints.IDB2Invoker_ProcessReturnParameters,
@@ -776,7 +776,7 @@ namespace IBM.Data.DB2.Routine
             // BLOB, XML and character LOB buffers start with a 4-byte length, followed by the data
             // at offset 4.
             length = *(int *)pPsr->pnoflow.vptr;
-            IntPtr dataAddress = (IntPtr)((Int64)(pPsr->pnoflow.vptr) + 4);
+            IntPtr dataAddress = (IntPtr)(pPsr->pnoflow.vptr + 4);
             routineArray[arrayLocation] = new Byte[length];
             Marshal.Copy(dataAddress, (Byte[])routineArray[arrayLocation], 0, length);
           }
@@ -801,7 +801,7 @@ namespace IBM.Data.DB2.Routine
             // VARCHAR and LONG FOR BIT DATA use a 2-byte length prefix, with the data at offset 2.
             Int16 vclength = *(Int16 *)pPsr->pnoflow.vptr;
             routineArray[arrayLocation] = new Byte[vclength];
-            IntPtr dataAddress = (IntPtr)((Int64)(pPsr->pnoflow.vptr) + 2);
+            IntPtr dataAddress = (IntPtr)(pPsr->pnoflow.vptr + 2);
             Marshal.Copy(dataAddress, (Byte[])routineArray[arrayLocation], 0, vclength);
             break;
           }
@@ -816,7 +816,7 @@ namespace IBM.Data.DB2.Routine
             // The length is a count of bytes, as SetParamReturnValue writes it, and PtrToStringUni
             // takes a count of characters.
             length = *(int*)pPsr->pnoflow.vptr;
-            IntPtr dataAddress = (IntPtr)((Int64)(pPsr->pnoflow.vptr) + 4);
+            IntPtr dataAddress = (IntPtr)(pPsr->pnoflow.vptr + 4);
             routineArray[arrayLocation] = Marshal.PtrToStringUni(dataAddress, length / 2);
           }
           break;
@@ -824,11 +824,10 @@ namespace IBM.Data.DB2.Routine
           {
             int length;
             length = *(int *)pPsr->pnoflow.vptr;
-            IntPtr dataAddress = (IntPtr)((Int64)(pPsr->pnoflow.vptr) + 4);
+            IntPtr dataAddress = (IntPtr)(pPsr->pnoflow.vptr + 4);
             Byte[] rawBytes = new byte[length];
             Marshal.Copy(dataAddress, rawBytes, 0, length);
-            DB2Xml aDB2Xml = DB2ConnPool.InternalOperation4(rawBytes);
-            routineArray[arrayLocation] = aDB2Xml;
+            routineArray[arrayLocation] = DB2ConnPool.InternalOperation4(rawBytes);
             break;
           } // SQLZ_TYP_XMLLOB
         default:
@@ -993,7 +992,7 @@ namespace IBM.Data.DB2.Routine
             }
 
             *(Int32 *)pPsr->pnoflow.vptr = bytes.Length;
-            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, (IntPtr)((Int64)pPsr->pnoflow.vptr + 4), bytes.Length);
+            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, (IntPtr)(pPsr->pnoflow.vptr + 4), bytes.Length);
           }
           break;
         case SQLZ_TYP_CHAR:
@@ -1025,7 +1024,7 @@ namespace IBM.Data.DB2.Routine
               return;
             }
             *(Int16 *)pPsr->pnoflow.vptr = (Int16)(bytes.Length);
-            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, (IntPtr)((Int64)pPsr->pnoflow.vptr + 2), bytes.Length);
+            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, (IntPtr)(pPsr->pnoflow.vptr + 2), bytes.Length);
             break;
           }
           goto case SQLZ_TYP_CLOB;
@@ -1047,7 +1046,7 @@ namespace IBM.Data.DB2.Routine
               return;
             }
             *(Int32 *)pPsr->pnoflow.vptr = strlen * 2;
-            System.Runtime.InteropServices.Marshal.Copy(sarr, 0, (IntPtr)((Int64)pPsr->pnoflow.vptr + 4), strlen);
+            System.Runtime.InteropServices.Marshal.Copy(sarr, 0, (IntPtr)(pPsr->pnoflow.vptr + 4), strlen);
           }
           break;
         case SQLZ_TYP_XMLLOB:
@@ -1066,7 +1065,7 @@ namespace IBM.Data.DB2.Routine
             }
 
             *(Int32 *)pPsr->pnoflow.vptr = bytes.Length;           
-            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, (IntPtr)((Int64)pPsr->pnoflow.vptr + 4), bytes.Length);
+            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, (IntPtr)(pPsr->pnoflow.vptr + 4), bytes.Length);
 
             break;
           }
