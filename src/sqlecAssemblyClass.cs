@@ -115,9 +115,9 @@ namespace IBM.Data.DB2.Routine
     {
       sqlecTrace.FncEntry(sqlecTraceConst.SQLT_sqlecAssemblyClass);
       bool useLoadFrom = true;
-      int i = -1;
+      int loadKind = -1;
       
-      FileStream assemblyRead = null;
+      FileStream symbolData = null;
       FileStream assemblyData = File.OpenRead(modPath);
       try
       {
@@ -136,33 +136,33 @@ namespace IBM.Data.DB2.Routine
           {
             // assuming assembly's PDB name is the same as assembly file name with extension replaced by 'pdb'
             String  symbolPath = modPath.Substring(0, modPath.Length - 4) + ".pdb";
-            assemblyRead = File.OpenRead(symbolPath);
+            symbolData = File.OpenRead(symbolPath);
           }
           catch // ignore any errors, because failing to open the PDB does not require us to abort
           {
           }
-          if (null != assemblyRead)
+          if (null != symbolData)
           {
-            if (assemblyRead.Length <= Int32.MaxValue)
+            if (symbolData.Length <= Int32.MaxValue)
             {
-              rawSymbolData = new byte[(int)assemblyRead.Length];
-              assemblyRead.Read(rawSymbolData, 0, (int)assemblyRead.Length);
+              rawSymbolData = new byte[(int)symbolData.Length];
+              symbolData.Read(rawSymbolData, 0, (int)symbolData.Length);
             }
-            assemblyRead.Close();
-            assemblyRead = null;
+            symbolData.Close();
+            symbolData = null;
           }
           if (null == rawSymbolData)
           {
-            // i records the load path for the trace: 0 for bytes only, 1 for bytes with symbols, 2
-            // for LoadFrom.
+            // loadKind records the load path for the trace: 0 for bytes only, 1 for bytes with
+            // symbols, 2 for LoadFrom.
             _thisAssembly = AppDomain.CurrentDomain.Load(rawData);
-            i = 0;
+            loadKind = 0;
           }
           else
           {
             _thisAssembly = AppDomain.CurrentDomain.Load(rawData, rawSymbolData);
             rawSymbolData = null;
-            i = 1;
+            loadKind = 1;
           }
           rawData = null;
         }
@@ -175,9 +175,9 @@ namespace IBM.Data.DB2.Routine
       }
       catch
       {
-        if (null != assemblyRead)
+        if (null != symbolData)
         {
-          assemblyRead.Close();
+          symbolData.Close();
         }
         if (null != assemblyData)
         {
@@ -188,12 +188,12 @@ namespace IBM.Data.DB2.Routine
       if (useLoadFrom)
       {
         _thisAssembly = Assembly.LoadFrom(modPath);
-        i = 2;
+        loadKind = 2;
       }
 
       _loadedTypes = new Hashtable();
       sqlecTrace.LogErrStr(sqlecTraceConst.SQLT_sqlecAssemblyClass, 10, _thisAssembly.FullName, 0, sqlecTrace.SQLT_FFSL_INF);
-      sqlecTrace.FncRetCode(sqlecTraceConst.SQLT_sqlecAssemblyClass, i);
+      sqlecTrace.FncRetCode(sqlecTraceConst.SQLT_sqlecAssemblyClass, loadKind);
     }
 
     ~sqlecAssemblyClass()
