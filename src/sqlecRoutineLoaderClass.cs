@@ -294,14 +294,14 @@ namespace IBM.Data.DB2.Routine
                // support more permissions beyong EXECUTION by using flags
                if ( SQLEC_FILEREAD_DOMAIN <= permissionFlag )
                {
-                   FileIOPermission f1 = new FileIOPermission(System.Security.Permissions.PermissionState.None);
+                   FileIOPermission filePermission = new FileIOPermission(System.Security.Permissions.PermissionState.None);
                    if ( SQLEC_FILEWRITE_DOMAIN <= permissionFlag )
-                       f1.AllFiles = ( FileIOPermissionAccess.Read        |
-                                       FileIOPermissionAccess.Write       |
-                                       FileIOPermissionAccess.Append      );
+                       filePermission.AllFiles = ( FileIOPermissionAccess.Read        |
+                                                   FileIOPermissionAccess.Write       |
+                                                   FileIOPermissionAccess.Append      );
                    else
-                           f1.AllFiles = ( FileIOPermissionAccess.Read        );
-                   permSet.AddPermission( f1 );
+                           filePermission.AllFiles = ( FileIOPermissionAccess.Read        );
+                   permSet.AddPermission( filePermission );
                }
 
                // support more permissions beyong EXECUTION by using INTEGER constant
@@ -322,21 +322,21 @@ namespace IBM.Data.DB2.Routine
                // the setup instead of leaving it without full trust.
                int assemFound = 0;
 
-               foreach ( System.Reflection.Assembly createdAss in System.AppDomain.CurrentDomain.GetAssemblies() )
+               foreach ( System.Reflection.Assembly loadedAssembly in System.AppDomain.CurrentDomain.GetAssemblies() )
                {
-                  System.Reflection.AssemblyName createdAssembly = createdAss.GetName();
+                  System.Reflection.AssemblyName loadedAssemblyName = loadedAssembly.GetName();
 
-                  if ( null == createdAssembly ) continue;
+                  if ( null == loadedAssemblyName ) continue;
 
                   foreach ( string namedAssembly in fullTrustAssemblies )
                   {
-                     if ( createdAssembly.Name.Equals( namedAssembly ))
+                     if ( loadedAssemblyName.Name.Equals( namedAssembly ))
                      {
                         // Full trust is matched by each assembly's public key, so any assembly
                         // signed with the same key also gets full trust.
                         pl.RootCodeGroup.AddChild( new UnionCodeGroup(
                               new StrongNameMembershipCondition(new StrongNamePublicKeyBlob(
-                                 createdAssembly.GetPublicKey()), null, null), invokerPolicy));
+                                 loadedAssemblyName.GetPublicKey()), null, null), invokerPolicy));
 
                         assemFound++;
                         break;
