@@ -529,16 +529,16 @@ namespace RoutineHost
 
     public void Print(TextWriter output)
     {
-      Console.WriteLine("call type " + CallType + ": " + DescribeSqlca());
+      output.WriteLine("call type " + CallType + ": " + DescribeSqlca());
       sqlriUfobParmStyle style = _ufob->flow.parmStyle;
       if (sqlriUfobParmStyle.SQLRI_PARMSTYLE_SQL == style || sqlriUfobParmStyle.SQLRI_PARMSTYLE_DB2SQL_PROC == style)
-        Console.WriteLine("  SQLSTATE '" + RoutineSqlState + "', message '" + RoutineMessage + "'");
-      Console.WriteLine("  processReturn " + *(int*)ProcessReturn);
+        output.WriteLine("  SQLSTATE '" + RoutineSqlState + "', message '" + RoutineMessage + "'");
+      output.WriteLine("  processReturn " + *(int*)ProcessReturn);
       for (int i = 0; i < _parameters.Count; i++)
       {
         if (_parameters[i].IsOut)
-          Console.WriteLine("  " + i + " " + _parameters[i].Text + " -> " + Output(i) +
-                           ", indicator " + *_ufob->noflow.psr[i].pnoflow.nptr);
+          output.WriteLine("  " + i + " " + _parameters[i].Text + " -> " + Output(i) +
+                          ", indicator " + *_ufob->noflow.psr[i].pnoflow.nptr);
       }
     }
 
