@@ -1,4 +1,4 @@
-// Routines that the tests run through the loader, one a job or failure.
+// Routines that the tests run through the loader, one for each kind of routine or failure.
 using System;
 using IBM.Data.DB2;
 using IBM.Data.DB2Types;
