@@ -3,8 +3,6 @@ namespace IBM.Data.DB2.Routine
    using System;
    using System.Runtime.InteropServices;
 
-   /* --------------- Begin 2-7-1 General ------------------- */
-
    unsafe internal struct sqlecDecLen {
       /// <summary>
       /// These structs mirror native layouts field for field; order, types and fixed array sizes
@@ -204,9 +202,6 @@ namespace IBM.Data.DB2.Routine
    } /* flowed half of ufob  */
 
 
-   /* --------------- End 2-7-1 */
-
-   /* --------------- Begin 2-6-1 General ------------------- */
    unsafe internal struct sqlecEyecatcher {
       /// <summary>
       /// The 4 padding bytes after nextID round the eyecatcher to 16 bytes, so the next member
