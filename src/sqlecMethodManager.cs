@@ -351,8 +351,7 @@ namespace IBM.Data.DB2.Routine
       try
       {
         // Default SQLSTATE that can be overwritten by user code
-        if ((_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_DB2SQL_PROC) ||
-            (_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_SQL))
+        if (PassesSqlArguments)
         {
           // "00000" is the default SQLSTATE, and the empty string is the default message. The
           // routine may replace both.
@@ -367,8 +366,7 @@ namespace IBM.Data.DB2.Routine
         }
         // The call type argument is passed only for table functions or routines declared with a
         // final call.
-        if (((_ufob->flow.routineAttributes & sqlecMethodManager.SQLRI_UDF_FINLCALL) != 0) ||
-            (_ufob->flow.routineType == sqlriUfobRoutineType.SQLRI_FUNTYPE_TFUNT))
+        if (PassesCallType)
         {
           _methodParameterArray[j++] = (int)_ufob->noflow.calltype;
         }
@@ -437,8 +435,7 @@ namespace IBM.Data.DB2.Routine
 
       sqlecTrace.FncEntry((int)TracePoints.IDB2Invoker_ProcessReturnParameters);
 
-      if ((_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_DB2SQL_PROC) ||
-          (_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_SQL))
+      if (PassesSqlArguments)
       {
         // Reads the same SQLSTATE slot that InvokeMethod seeded with "00000". The routine may
         // overwrite it through its by-ref parameter.
@@ -528,8 +525,7 @@ namespace IBM.Data.DB2.Routine
 
       j += _numUserParameters + _numNullParams;
 
-      if ((_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_DB2SQL_PROC) ||
-          (_ufob->flow.parmStyle == sqlriUfobParmStyle.SQLRI_PARMSTYLE_SQL))
+      if (PassesSqlArguments)
       {
         // Set the SQLSTATE of this run
         ASCIIEncoding encoder = new ASCIIEncoding();	//encoding for convert string to array
